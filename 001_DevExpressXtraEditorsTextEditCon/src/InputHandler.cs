@@ -528,11 +528,11 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 				return start_text.Substring(start_index, Math.Max(0, end_index - start_index));
 			}
 			StringBuilder res = new StringBuilder(128);
-			// AppendLine inserts Environment.NewLine, which is "\r\n" on Windows and matches the
-			// two-character break width used by the flat index methods.
-			res.AppendLine(start_text.Substring(start_index, start_text.Length - start_index));
+			// Lines are joined by "\r\n" on every platform, which matches the two-character break
+			// width used by the flat index methods.
+			res.Append(start_text.Substring(start_index, start_text.Length - start_index)).Append("\r\n");
 			for(int i = start + 1; i < end; i++) {
-				res.AppendLine(Document.Lines[i].Text);
+				res.Append(Document.Lines[i].Text).Append("\r\n");
 			}
 			res.Append(end_text.Substring(0, end_index));
 			return res.ToString();
