@@ -118,9 +118,9 @@ namespace Tests {
 			Key(box, Keys.A | Keys.Control);
 			Assert.Equal("hello world", box.SelectedText);
 			Point from = box.GetPositionFromCharIndex(6), to = box.GetPositionFromCharIndex(9);
-			Mouse(box, new Point(from.X + 1, from.Y + 2));
-			box.EditController.ProcessMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X + 1, to.Y + 2, 0));
-			box.EditController.ProcessMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X + 1, to.Y + 2, 0));
+			Mouse(box, new Point(from.X, from.Y + 2));
+			box.EditController.ProcessMouseMove(new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y + 2, 0));
+			box.EditController.ProcessMouseUp(new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y + 2, 0));
 			Assert.Equal("wor", box.SelectedText);
 			Mouse(box, new Point(from.X + 1, from.Y + 2), 2);
 			Assert.Equal("world", box.SelectedText);
@@ -223,8 +223,7 @@ namespace Tests {
 				Color back = bitmap.GetPixel(150, 5);
 				Point caret = lines.EditController.Caret.Position;
 				Assert.NotEqual(back.ToArgb(), bitmap.GetPixel(caret.X, caret.Y + 3).ToArgb());
-				int y = caret.Y + 3;
-				Assert.Contains(Enumerable.Range(0, caret.X), x => bitmap.GetPixel(x, y).ToArgb() != back.ToArgb() && bitmap.GetPixel(x, y).ToArgb() != Color.Black.ToArgb());
+				Assert.NotEqual(back.ToArgb(), bitmap.GetPixel(caret.X + 3, caret.Y + lines.EditController.Document.Lines[29].FontHeight - 1).ToArgb());
 			}
 		}
 	}

@@ -92,6 +92,7 @@ namespace DevExpress.XtraEditors.TextEditController {
 			Invalidate();
 		}
 		public void ProcessKeyDown(KeyEventArgs e) {
+			CheckViewInfo();
 			InputHandler.CheckTextDirection(e.KeyData, false);
 			CaretState state = Caret.State;
 			state.UnderSelection = e.Shift;
