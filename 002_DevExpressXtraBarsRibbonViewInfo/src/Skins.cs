@@ -1,3 +1,4 @@
+// Stand-in: one built-in skin whose colours, margins and properties are set in code; it has no images.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,3 +1,4 @@
+// Stand-in: Uniscribe is a Windows DLL, so this provider measures and hit-tests the text with GDI+.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
