@@ -63,6 +63,11 @@ namespace Tests {
 			ribbon.LayoutChanged();
 			Assert.Equal(BarUtilites.ConvertBoundsToRTL(leftToRight, ribbon.ViewInfo.Caption.Bounds), Search(ribbon));
 			ribbon.RightToLeft = RightToLeft.No;
+			ribbon.Text = new string('W', 45);
+			ribbon.LayoutChanged();
+			Assert.Equal(ribbon.ViewInfo.Caption.CalcTextBoundsInternal().Right, Search(ribbon).Left);
+			Assert.Equal(300, Search(ribbon).Width);
+			Assert.True(Search(ribbon).Right <= ribbon.ViewInfo.CaptionBar.RightArea.Left);
 			ribbon.Parent.ClientSize = new Size(520, 300);
 			ribbon.Text = "A rather long document title";
 			ribbon.LayoutChanged();

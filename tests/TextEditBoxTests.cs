@@ -147,6 +147,27 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void DeletingAndWordStepsKeepTheirUnits() {
+			TextEditBox box = Box("a\U0001F600b");
+			Key(box, Keys.Right, 2);
+			Assert.Equal(3, Caret(box));
+			Key(box, Keys.Back);
+			Assert.Equal("ab", box.Text);
+			box.Text = "\U0001F600e\u0301x";
+			Key(box, Keys.Delete);
+			Assert.Equal("e\u0301x", box.Text);
+			Key(box, Keys.Delete);
+			Assert.Equal("x", box.Text);
+			box.Text = "a, b";
+			Key(box, Keys.Right | Keys.Control);
+			Assert.Equal(1, Caret(box));
+			Key(box, Keys.Right | Keys.Control);
+			Assert.Equal(2, Caret(box));
+			Key(box, Keys.Right | Keys.Control);
+			Assert.Equal(4, Caret(box));
+		}
+
+		[Fact]
 		public void T5_ClipboardCopyCutPasteAndPassword() {
 			TextEditBox box = Box("ab\r\ncd", true);
 			Key(box, Keys.Right);
@@ -196,6 +217,8 @@ namespace Tests {
 			Key(box, Keys.ShiftKey | Keys.Shift | Keys.Control);
 			Assert.True(box.EditController.IsRightToLeft);
 			Assert.True(box.GetPositionFromCharIndex(1).X < box.GetPositionFromCharIndex(0).X);
+			Key(box, Keys.Left);
+			Assert.Equal(1, Caret(box));
 			handler.LastLeftShiftPressed = true;
 			box.EditController.ProcessKeyDown(new KeyEventArgs(Keys.ShiftKey | Keys.Shift | Keys.Control));
 			box.EditController.ProcessKeyDown(new KeyEventArgs(Keys.A | Keys.Shift | Keys.Control));
