@@ -138,8 +138,8 @@ namespace DevExpress.XtraEditors.TextEditController.Rendering.Uniscribe {
 				}
 				if(!line.ContainsSelection)
 					return;
-				int low = Math.Min(line.SelectionStart, line.SelectionStart + line.SelectionLength);
-				int high = Math.Max(line.SelectionStart, line.SelectionStart + line.SelectionLength);
+				int selectionStart = line.SelectionStart, selectionEnd = selectionStart + line.SelectionLength;
+				int low = Math.Min(selectionStart, selectionEnd), high = Math.Max(selectionStart, selectionEnd);
 				for(int row = 0; row < line.SubLineCount; row++) {
 					int start = Math.Max(low, line.RowStarts[row]), end = Math.Min(high, GetRowEnd(line, text, row));
 					if(start >= end)
