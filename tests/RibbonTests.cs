@@ -110,7 +110,7 @@ namespace Tests {
 			Assert.Equal(new[] { "RibbonItemViewInfo", "RibbonItemViewInfo", "RibbonMessageBarTextItemViewInfo", "RibbonMessageBarButtonItemViewInfo", "RibbonMessageBarButtonItemViewInfo", "RibbonButtonItemViewInfo" }, bar.Items.Select(item => item.GetType().Name));
 			for(int i = 1; i < bar.Items.Count; i++)
 				Assert.True(bar.Items[i].Bounds.Left >= bar.Items[i - 1].Bounds.Right);
-			Assert.Equal(bar.ItemsBounds.Width, bar.Items.Sum(item => item.Bounds.Width));
+			Assert.Equal(bar.ItemsBounds.Width, bar.Items.Sum(item => item.Bounds.Width) + 2 * ribbon.ViewInfo.DefaultIndentBetweenColumns);
 			int tallest = bar.Items.Max(item => item.Bounds.Height);
 			Assert.True(tallest > ribbon.Font.Height * 2);
 			Assert.Equal(tallest + 8, bar.Bounds.Height);

@@ -60,6 +60,9 @@ namespace Tests {
 			Key(box, Keys.End);
 			Key(box, Keys.Right);
 			Assert.Equal(9, Caret(box));
+			Key(box, Keys.Right);
+			Key(box, Keys.Left | Keys.Control);
+			Assert.Equal(9, Caret(box));
 			Key(box, Keys.Right, 2);
 			Assert.Equal(12, Caret(box));
 			Key(box, Keys.Right);
@@ -124,6 +127,12 @@ namespace Tests {
 			Assert.Equal("wor", box.SelectedText);
 			Mouse(box, new Point(from.X + 1, from.Y + 2), 2);
 			Assert.Equal("world", box.SelectedText);
+			box.Multiline = true;
+			box.Text = "hello\r\nnext";
+			from = box.GetPositionFromCharIndex(7);
+			Mouse(box, new Point(from.X + 1, from.Y + 2));
+			Mouse(box, new Point(from.X + 1, from.Y + 2), 2);
+			Assert.Equal("next", box.SelectedText);
 		}
 
 		[Fact]

@@ -222,7 +222,7 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 			// the previous visible line. It wraps only when the caret was already at the line
 			// start and this is not the first line.
 			if(startSearchIndex < 0) {
-				if(lineIndex == 0 || nextCharIndex > 0) {
+				if(lineIndex == 0 || nextCharIndex >= 0) {
 					startSearchIndex = 0;
 				}
 				else {
@@ -992,8 +992,8 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 				state.ClearSelection();
 			}
 			// The caret is first moved back to the word start unless it already sits exactly at
-			// the start of a word. The selection then extends to the word end.
-			if(!IsWordChar(ch) || charIndex <= 0 || IsWordChar(line.Text[charIndex - 1]) || state.Trailing) {
+			// the start of a word or at the line start. The selection then extends to the word end.
+			if((charIndex > 0 && (!IsWordChar(ch) || IsWordChar(line.Text[charIndex - 1]))) || state.Trailing) {
 				DecrementCharIndex(true);
 			}
 			state.UnderSelection = true;

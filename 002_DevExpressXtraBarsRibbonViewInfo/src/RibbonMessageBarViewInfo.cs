@@ -216,13 +216,15 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 			var textItem = (RibbonMessageBarTextItemViewInfo)Items.FirstOrDefault(item => item is RibbonMessageBarTextItemViewInfo);
 			if(textItem == null)
 				return false;
-			// Free width is ItemsBounds minus the widths of all non-text items. This can go
-			// negative when the other items alone overflow.
+			// Free width is ItemsBounds minus the widths of all non-text items and the indent
+			// before each button. This can go negative when the other items alone overflow.
 			int width = ItemsBounds.Width;
 			for(int i = 0; i < Items.Count; i++) {
 				RibbonItemViewInfo item = Items[i];
 				if(!Equals(item, textItem))
 					width -= item.Bounds.Width;
+				if(item is RibbonMessageBarButtonItemViewInfo)
+					width -= ViewInfo.ScaleDpiProvider.ScaleDPI.ScaleHorizontal(ViewInfo.DefaultIndentBetweenColumns);
 			}
 			textItem.Bounds = new Rectangle(textItem.Bounds.Location, textItem.CalcBestSize(width));
 			return true;
