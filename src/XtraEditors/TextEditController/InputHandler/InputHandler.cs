@@ -26,7 +26,7 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
         bool? allowUpdateRightToLeft;
 		internal bool LastLeftShiftPressed;
 		internal bool? IsRightToLeft;
-		bool CanUpdateDirection;
+		bool canUpdateDirection;
 
 		public InputHandler(ITextEditControllerOwner owner) {
 			this.owner = owner;
@@ -323,11 +323,11 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 				if(index >= length)
 					continue;
 				char curChar = text[index];				
-				bool IsWhiteSpace = char.IsWhiteSpace(curChar);
-				if(IsWhiteSpace && !inWord)
+				bool isWhiteSpace = char.IsWhiteSpace(curChar);
+				if(isWhiteSpace && !inWord)
 					continue;
 				inWord = true;
-				if(IsWhiteSpace || !IsWordChar(curChar)) {	
+				if(isWhiteSpace || !IsWordChar(curChar)) {	
 					// Math.Min keeps the result from going past the original search start, so a
 					// non-word character directly at the caret does not push the caret forward.
 					index = Math.Min(charIndex, index + 1);
@@ -554,8 +554,7 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 			}
 			try {
 				IPortableDataObject dataObject = new DataObject(text).ToPortable();
-				var result = SafeClipboardWin.Instance.SetDataObject(dataObject, true);
-				return result;
+				return SafeClipboardWin.Instance.SetDataObject(dataObject, true);
 			}
 			catch {
 				return false;
@@ -622,10 +621,9 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 			// text offset is subtracted.
 			int correctX = Controller.ActualTextPosition == StringAlignment.Far ? position.X : position.X - ViewInfo.TextXPos;
 			Point point = new Point(correctX, position.Y);
-			TextEditControllerViewInfo viewInfo = Controller.ViewInfo;
-			int lineTop = position.Y - viewInfo.ScrollPosition.Y;
+			int lineTop = position.Y - ViewInfo.ScrollPosition.Y;
 			line = Document.GetLineByTop(lineTop, out lineIndex);
-			int minTopPosition = Document.Lines[0].Top + viewInfo.ScrollPosition.Y;
+			int minTopPosition = Document.Lines[0].Top + ViewInfo.ScrollPosition.Y;
 			int internalLeading = Controller.TextProvider.FontMetrics.InternalLeading;
 			// Y is clamped between the first line's top plus the font's internal leading and the
 			// bottom of the found line. This keeps clicks above or below the text hit-testing into
@@ -702,13 +700,13 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 			int lineIndex = 0;
 			for(int i = 0; i < count; i++) {
 				var line = lines[i];
-				int length2 = line.Length;
+				int lineLength = line.Length;
 				// Each line counts as its length plus 2, so the flat index space treats every line
 				// break as two characters. For lines "ab" and "cde" the sums are 4 and then 9,
 				// which places index 4 on line 1.
-				sum += length2 + 2;
+				sum += lineLength + 2;
 				if(sum > charIndex) {
-					length = length2;
+					length = lineLength;
 					return lineIndex;
 				}
 				lineIndex++;
@@ -895,9 +893,9 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 			// The dirty flag is cleared before the recalculation, so a layout pass happens at most
 			// once per change.
 			document.IsDirty = false;
-			int height = provider.Calculate(cache, document.Lines);
+			int maxWidth = provider.Calculate(cache, document.Lines);
 			document.Owner.ViewInfo.UpdateSelectionState = UpdateSelectionState.Default;
-			document.MaxLineWidth = height;
+			document.MaxLineWidth = maxWidth;
 			return true;
 		}
 		internal void RecalcLine(Document document, DocumentLine line) {
@@ -926,7 +924,7 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 				return;
 			}
 			if(keyUp) {
-				if(CanUpdateDirection) {
+				if(canUpdateDirection) {
 					bool isRTL = !LastLeftShiftPressed;
 					if(IsRightToLeft == null || IsRightToLeft.Value != isRTL) {
 						IsRightToLeft = isRTL;
@@ -935,16 +933,16 @@ namespace DevExpress.XtraEditors.TextEditController.InputHandler {
 						Controller.Invalidate();
 					}
 				}
-				CanUpdateDirection = false;
+				canUpdateDirection = false;
 				return;
 			}
 			// This is Shift itself pressed with both Ctrl and Shift modifiers held. Any other
 			// key-down cancels a pending switch.
 			if(key == (Keys.ShiftKey | Keys.Shift | Keys.Control)) {
-				CanUpdateDirection = true;
+				canUpdateDirection = true;
 				return;
 			}
-			CanUpdateDirection = false;
+			canUpdateDirection = false;
 		}
 		internal virtual void ProcessChar(char ch) {
 			// Typed characters replace the selection, including Enter and Tab even when the
