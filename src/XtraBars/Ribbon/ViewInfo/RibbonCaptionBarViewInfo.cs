@@ -168,15 +168,14 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 		internal Rectangle CalcCaptionCollapsedSearchItemBounds(Size size, bool forceMinWidth) {
 			var result = RectangleHelper.GetCenterBounds(ViewInfo.Caption.Bounds, size);
 			result.X = RightArea.Left;
-			result.Y = result.Top;
 			if(forceMinWidth) {
-				int size1 = Math.Min(result.X - result.Y, ViewInfo.ScaleDpiProvider.ScaleDPI.ScaleHorizontal(ViewInfo.SearchMinWidth));
-				result.X -= size1;
-				int size2 = 0;
+				int searchWidth = Math.Min(result.X - result.Y, ViewInfo.ScaleDpiProvider.ScaleDPI.ScaleHorizontal(ViewInfo.SearchMinWidth));
+				result.X -= searchWidth;
+				int iconCorrection = 0;
 				if(result.Left < ViewInfo.Caption.IconBounds.Right)
-					size2 -= result.X - result.Y;
-				result.X -= size2;
-				result.Width = size1 + size2;
+					iconCorrection -= result.X - result.Y;
+				result.X -= iconCorrection;
+				result.Width = searchWidth + iconCorrection;
 			}
 			else {
 				// Otherwise it becomes a button of its own width plus the skin's right margin. The
@@ -185,7 +184,6 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 				Skin skin = RibbonSkins.GetSkin(Provider);
 				Padding buttonPadding = (skin[RibbonSkins.SkinRibbonCaptionSearchEditCollapsed] ?? BarSkins.GetSkin(Provider)[RibbonSkins.SkinButton])?.Properties.GetPadding("Margin", SkinPaddingEdges.Empty).ToPadding() ?? Padding.Empty;
 				result.X -= result.Width + buttonPadding.Right;
-				result.Y -= (result.Height - result.Height) / 2;
 			}
 			return result;
 		}
@@ -216,7 +214,7 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 		protected virtual int EditorIndent { get { return new SkinElementInfo(RibbonSkins.GetSkin(ViewInfo.Provider)[RibbonSkins.SkinButton]).Element.ContentMargins.Left; } }
 		protected virtual IEnumerable<Rectangle> CaptionRects {
 			get {
-				yield return ((GraphicsInfoArgs)ViewInfo.ApplicationButton).Bounds;
+				yield return ViewInfo.ApplicationButton.Bounds;
 				yield return ViewInfo.Caption.GetFormIconArea();
 				yield return ViewInfo.Caption.GetCaptionToolbarArea();
 				yield return ViewInfo.Caption.GetCaptionButtonsArea();

@@ -27,8 +27,7 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 		/// colour. With an image, the skin element is tinted with the state colour instead.
 		/// </summary>
 		protected override void DrawBackgroundCore(ObjectInfoArgs e, SkinElementInfo border) {
-			var viewInfo = ((RibbonToolbarInfoArgs)e).BaseViewInfo;
-			var messageBarViewInfo = (RibbonMessageBarViewInfo)viewInfo;
+			var messageBarViewInfo = (RibbonMessageBarViewInfo)((RibbonToolbarInfoArgs)e).BaseViewInfo;
 			if(!messageBarViewInfo.HasBackgroundImage) {
 				e.Cache.FillRectangle(messageBarViewInfo.GetBackgroundColor(), border.Bounds);
 				return;
@@ -89,7 +88,7 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 		/// blended too.
 		/// </summary>
 		public Color Mix(Color background, Color overlay) {
-			float blend = 1.0f - ((float)overlay.A / 2.55f / 100.00f);
+			float blend = 1.0f - (overlay.A / 2.55f / 100.00f);
 			return Color.FromArgb((int)(background.A * blend + overlay.A * (1.0f - blend)), 
 				(int)(background.R * blend + overlay.R * (1.0f - blend)), 
 				(int)(background.G * blend + overlay.G * (1.0f - blend)),
@@ -165,12 +164,12 @@ namespace DevExpress.XtraBars.Ribbon.ViewInfo {
 		/// </summary>
 		public override int CalcMinHeight(SkinElementInfo info) {
 			GInfo.AddGraphics(null, ViewInfo.ScaleDpiProvider.ScaleDPI);
-			int initialBounds = 0;
+			int maxItemHeight = 0;
 			if(Items.Count > 0)
-				initialBounds = Items.Max(i => i.Bounds.Height);
+				maxItemHeight = Items.Max(i => i.Bounds.Height);
 			try {
 				Rectangle actualBounds = ObjectPainter.CalcBoundsByClientRectangle(GInfo.Cache,
-					SkinElementPainter.Default, info, new Rectangle(0,0,0, Math.Max(initialBounds, ViewInfo.ToolbarEditorHeight)));
+					SkinElementPainter.Default, info, new Rectangle(0,0,0, Math.Max(maxItemHeight, ViewInfo.ToolbarEditorHeight)));
 				return actualBounds.Height;
 			}
 			finally {
