@@ -85,7 +85,7 @@ namespace DevExpress.XtraEditors.TextEditController {
 			return TextProvider.Calculate(cache, Document.Lines);
 		}
 		/// <summary>
-		/// After each job the caret is brought into view and the control repaints.
+		/// After each key, character or mouse action the caret is brought into view and the control repaints.
 		/// </summary>
 		public void UpdateView() {
 			InputHandler.SetCPbyChar();
