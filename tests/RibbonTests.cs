@@ -33,7 +33,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R1_CaptionItemsStandRightInOrderAndSkipCategoryHeaders() {
+		public void CaptionItemsStandRightInOrderAndSkipCategoryHeaders() {
 			RibbonControl ribbon = Ribbon(800, "Title", "Help", "Share");
 			var items = ribbon.ViewInfo.CaptionBar.Items;
 			Assert.Equal(items[0].Bounds.Right, items[1].Bounds.Left);
@@ -52,7 +52,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R2_SearchIsCentredCollapsesActivatesAndMirrors() {
+		public void SearchIsCentredCollapsesActivatesAndMirrors() {
 			TestRibbon ribbon = Ribbon(1000, "Title", "Help");
 			ribbon.ShowSearchItem = true;
 			ribbon.LayoutChanged();
@@ -83,7 +83,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R2_CustomSearchItemPositionGetsTheFreeSpanAndMovesTheBox() {
+		public void CustomSearchItemPositionGetsTheFreeSpanAndMovesTheBox() {
 			RibbonControl ribbon = Ribbon(1000, "Title", "Help");
 			RibbonCustomSearchItemPositionArgs seen = null;
 			ribbon.CustomSearchItemPosition += (sender, e) => {
@@ -100,7 +100,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R3_MessageBarLaysOutItsItemsAndFitsTheText() {
+		public void MessageBarLaysOutItsItemsAndFitsTheText() {
 			RibbonControl ribbon = Ribbon(600, "Title");
 			RibbonMessage message = new RibbonMessage { Caption = "Note", Text = string.Join(" ", Enumerable.Repeat("words", 40)), Icon = MessageBoxIcon.Information };
 			message.Buttons.Add("One");
@@ -121,7 +121,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R4_MessageColoursAndTheirPainting() {
+		public void MessageColoursAndTheirPainting() {
 			RibbonControl ribbon = Ribbon(400, "Title");
 			AddMessage(ribbon, new RibbonMessage { Text = "w", Icon = MessageBoxIcon.Warning });
 			AddMessage(ribbon, new RibbonMessage { Text = "e", Icon = MessageBoxIcon.Error });
@@ -157,7 +157,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void R5_ClicksAndKeysReachTheItems() {
+		public void ClicksAndKeysReachTheItems() {
 			TestRibbon ribbon = Ribbon(600, "Title", "Help");
 			int help = 0, retry = 0;
 			ribbon.CaptionBar.ItemLinks[0].Item.ItemClick += (sender, e) => help++;

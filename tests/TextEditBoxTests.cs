@@ -30,7 +30,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T1_TypingInsertsAtCaretAndHonoursEnterAndTab() {
+		public void TypingInsertsAtCaretAndHonoursEnterAndTab() {
 			TextEditBox box = Box("ab");
 			Key(box, Keys.Right);
 			Type(box, "X\r\t");
@@ -48,7 +48,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T2_CaretMovesByCharWordLineAndPage() {
+		public void CaretMovesByCharWordLineAndPage() {
 			TextEditBox box = Box("one two\r\na\U0001F600e\u0301x", true);
 			Key(box, Keys.End);
 			Assert.Equal(7, Caret(box));
@@ -79,7 +79,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T2_PageMovesAPageThenToTheEnds() {
+		public void PageMovesAPageThenToTheEnds() {
 			TextEditBox box = Box(string.Join("\r\n", Enumerable.Range(0, 40).Select(i => "line" + i)), true, 200, 100);
 			Key(box, Keys.PageDown);
 			int line = box.EditController.Caret.State.LineIndex;
@@ -93,7 +93,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T2_HomeAndEndStayOnTheWrappedRow() {
+		public void HomeAndEndStayOnTheWrappedRow() {
 			TextEditBox box = Box("alpha beta gamma delta epsilon zeta eta theta", true, 120, 200);
 			var line = box.EditController.Document.Lines[0];
 			box.EditController.CheckViewInfo();
@@ -109,7 +109,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T3_SelectionByShiftCtrlAMouseAndDoubleClick() {
+		public void SelectionByShiftCtrlAMouseAndDoubleClick() {
 			TextEditBox box = Box("hello world");
 			Key(box, Keys.Right | Keys.Shift, 2);
 			Assert.Equal("he", box.SelectedText);
@@ -136,7 +136,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T4_DeletingCharsLinesAndWords() {
+		public void DeletingCharsLinesAndWords() {
 			TextEditBox box = Box("ab\r\ncd", true);
 			Key(box, Keys.Delete);
 			Assert.Equal("b\r\ncd", box.Text);
@@ -177,7 +177,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T5_ClipboardCopyCutPasteAndPassword() {
+		public void ClipboardCopyCutPasteAndPassword() {
 			TextEditBox box = Box("ab\r\ncd", true);
 			Key(box, Keys.Right);
 			Key(box, Keys.Down | Keys.Shift);
@@ -201,7 +201,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T6_LookUpsAgreeWithThePaintedText() {
+		public void LookUpsAgreeWithThePaintedText() {
 			TextEditBox box = Box("ab\r\ncde", true);
 			Assert.Equal(4, box.GetFirstCharIndexFromLine(1));
 			Assert.Equal(-1, box.GetFirstCharIndexFromLine(2));
@@ -216,7 +216,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T7_CtrlShiftSetsTheTextDirection() {
+		public void CtrlShiftSetsTheTextDirection() {
 			TextEditBox box = Box("abc");
 			var handler = box.EditController.InputHandler;
 			Key(box, Keys.ShiftKey | Keys.Shift | Keys.Control);
@@ -238,7 +238,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void T8_CaretIsScrolledIntoViewAndTextIsPainted() {
+		public void CaretIsScrolledIntoViewAndTextIsPainted() {
 			TextEditBox box = Box(new string('w', 80), false, 100, 22);
 			var viewInfo = box.EditController.ViewInfo;
 			Key(box, Keys.End);
