@@ -85,7 +85,8 @@ namespace DevExpress.XtraEditors.TextEditController {
 			return TextProvider.Calculate(cache, Document.Lines);
 		}
 		/// <summary>
-		/// After each key, character or mouse action the caret is brought into view and the control repaints.
+		/// After a handled key, a typed character, an edit called on the box and on focus, the caret is
+		/// brought into view and the control repaints.
 		/// </summary>
 		public void UpdateView() {
 			InputHandler.SetCPbyChar();
